@@ -1,0 +1,87 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+{
+    private GameManager gm;
+
+    private Vector3 inputStartPosition;
+
+    void Awake()
+    {
+        gm = GetComponent<GameManager>();
+    }
+
+    void Update()
+    {
+        // GetKey is true on every frame a key is held, so each such frame starts another move
+        // coroutine.
+        if (Input.GetKey(KeyCode.UpArrow))
+        {
+            StartCoroutine(gm.moveCoroutine(MoveDirection.up));
+        }
+
+        if (Input.GetKey(KeyCode.DownArrow))
+        {
+            StartCoroutine(gm.moveCoroutine(MoveDirection.down));
+        }
+
+        if (Input.GetKey(KeyCode.LeftArrow))
+        {
+            StartCoroutine(gm.moveCoroutine(MoveDirection.left));
+        }
+
+        if (Input.GetKey(KeyCode.RightArrow))
+        {
+            StartCoroutine(gm.moveCoroutine(MoveDirection.right));
+        }
+    }
+
+    public void OnPointerDown(PointerEventData eventData)
+    {
+        inputStartPosition = Input.mousePosition;
+    }
+
+    public void OnPointerUp(PointerEventData eventData)
+    {
+        Vector3 pos1 = Input.mousePosition;
+
+        // Releases within 100 pixels of the press count as taps and move nothing.
+        if (Vector3.Distance(inputStartPosition, pos1) > 100)
+        {
+            Vector3 dis = pos1 - inputStartPosition;
+
+            // Angle is unsigned, so downward swipes get a negative factor; bins are 30 degrees
+            // wide.
+            var identity = (pos1.y < inputStartPosition.y ?  -1 : 1) * (1 / 30f);
+
+            // Example: 75 degrees upward gives floor(2.5) = 2, up; 75 degrees downward gives
+            // floor(-2.5) = -3, down.
+            switch (Mathf.FloorToInt(Vector2.Angle(Vector2.right, dis) * identity))
+            {
+                case -1: //right ~  30
+                case  0:
+                    StartCoroutine(gm.moveCoroutine(MoveDirection.right));
+                    break;
+                case  2: // 60 ~  90
+                case  3:
+                    StartCoroutine(gm.moveCoroutine(MoveDirection.up));
+                    break;
+                case -6: // 150 ~ 180
+                case  5:
+                case  6:
+                    StartCoroutine(gm.moveCoroutine(MoveDirection.left));
+                    break;
+                case -4: // 240 ~ 270
+                case -3:
+                    StartCoroutine(gm.moveCoroutine(MoveDirection.down));
+                    break;
+
+                // Diagonal bins 1, 4, -2 and -5 land here.
+                default: // 정해지지 않은 영역
+                    break;
+            }
+        }
+    }
+}
