@@ -192,7 +192,7 @@ public class GameManager : MonoBehaviour
     {
         watchedAd = false;
         lastStepButton.GetComponent<Button>().interactable = false;
-        lastStepCount = lastStepCD;
+        lastStepCount = lastStepCD + 1;
 
         yield return new WaitForSeconds(0.5f);
         setUpParticleEffect();

@@ -19,22 +19,22 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         // coroutine.
         if (Input.GetKey(KeyCode.UpArrow))
         {
-            StartCoroutine(gm.moveCoroutine(MoveDirection.up));
+            gm.StartCoroutine(gm.moveCoroutine(MoveDirection.up));
         }
 
         if (Input.GetKey(KeyCode.DownArrow))
         {
-            StartCoroutine(gm.moveCoroutine(MoveDirection.down));
+            gm.StartCoroutine(gm.moveCoroutine(MoveDirection.down));
         }
 
         if (Input.GetKey(KeyCode.LeftArrow))
         {
-            StartCoroutine(gm.moveCoroutine(MoveDirection.left));
+            gm.StartCoroutine(gm.moveCoroutine(MoveDirection.left));
         }
 
         if (Input.GetKey(KeyCode.RightArrow))
         {
-            StartCoroutine(gm.moveCoroutine(MoveDirection.right));
+            gm.StartCoroutine(gm.moveCoroutine(MoveDirection.right));
         }
     }
 
@@ -62,20 +62,20 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             {
                 case -1: //right ~  30
                 case  0:
-                    StartCoroutine(gm.moveCoroutine(MoveDirection.right));
+                    gm.StartCoroutine(gm.moveCoroutine(MoveDirection.right));
                     break;
                 case  2: // 60 ~  90
                 case  3:
-                    StartCoroutine(gm.moveCoroutine(MoveDirection.up));
+                    gm.StartCoroutine(gm.moveCoroutine(MoveDirection.up));
                     break;
                 case -6: // 150 ~ 180
                 case  5:
                 case  6:
-                    StartCoroutine(gm.moveCoroutine(MoveDirection.left));
+                    gm.StartCoroutine(gm.moveCoroutine(MoveDirection.left));
                     break;
                 case -4: // 240 ~ 270
                 case -3:
-                    StartCoroutine(gm.moveCoroutine(MoveDirection.down));
+                    gm.StartCoroutine(gm.moveCoroutine(MoveDirection.down));
                     break;
 
                 // Diagonal bins 1, 4, -2 and -5 land here.
