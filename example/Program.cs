@@ -91,7 +91,7 @@ public static class Program
         return string.Join("\n", text) + "\n";
     }
 
-    static string Cell(Tile tile)
+    public static string Cell(Tile tile)
     {
         var picture = tile.transform.GetChild(0).GetComponent<Image>();
         string number = picture.transform.GetChild(0).GetComponent<Text>().text;
