@@ -22,8 +22,8 @@ namespace UnityEngine
         static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         internal static string pendingScene;
         internal static bool building = true;
-        public static int frame;
-        public static double time => frame / 60.0;
+        internal static int frame;
+        internal static double time => frame / 60.0;
 
         /// <summary>SceneManager.LoadScene(name) builds the scene again with this.</summary>
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
