@@ -15,24 +15,24 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
     void Update()
     {
-        // GetKey is true on every frame a key is held, so each such frame starts another move
+        // GetKeyDown is true only on the frame a key goes down, so a held key starts one move
         // coroutine.
-        if (Input.GetKey(KeyCode.UpArrow))
+        if (Input.GetKeyDown(KeyCode.UpArrow))
         {
             gm.StartCoroutine(gm.moveCoroutine(MoveDirection.up));
         }
 
-        if (Input.GetKey(KeyCode.DownArrow))
+        if (Input.GetKeyDown(KeyCode.DownArrow))
         {
             gm.StartCoroutine(gm.moveCoroutine(MoveDirection.down));
         }
 
-        if (Input.GetKey(KeyCode.LeftArrow))
+        if (Input.GetKeyDown(KeyCode.LeftArrow))
         {
             gm.StartCoroutine(gm.moveCoroutine(MoveDirection.left));
         }
 
-        if (Input.GetKey(KeyCode.RightArrow))
+        if (Input.GetKeyDown(KeyCode.RightArrow))
         {
             gm.StartCoroutine(gm.moveCoroutine(MoveDirection.right));
         }

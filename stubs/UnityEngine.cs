@@ -18,7 +18,8 @@ namespace UnityEngine
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static Dictionary<string, Object> assets = new Dictionary<string, Object>();
-        internal static HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        internal static Dictionary<KeyCode, int> keys = new Dictionary<KeyCode, int>();
+        internal static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         internal static string pendingScene;
         internal static bool building = true;
@@ -38,8 +39,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Holds the key down for the next frame only.</summary>
-        public static void Press(KeyCode key) => keys.Add(key);
+        /// <summary>Holds the key down for the next frames, one unless said; it goes down on the first.</summary>
+        public static void Press(KeyCode key, int frames = 1)
+        {
+            keys[key] = frames;
+            keysDown.Add(key);
+        }
 
         public static void Run(float seconds)
         {
@@ -69,7 +74,11 @@ namespace UnityEngine
             }
             foreach (var b in live.Where(b => b && b.enabled && b.gameObject.activeInHierarchy)) b.Call("Update");
             foreach (var c in coroutines.ToArray()) c.Step();
-            keys.Clear();
+            keysDown.Clear();
+            foreach (var key in keys.Keys.ToList())
+            {
+                if (--keys[key] == 0) keys.Remove(key);
+            }
         }
 
         internal static void Wake(GameObject go)
@@ -370,9 +379,9 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition;
 
-        public static bool GetKey(KeyCode key) => Engine.keys.Contains(key);
+        public static bool GetKey(KeyCode key) => Engine.keys.ContainsKey(key);
 
-        public static bool GetKeyDown(KeyCode key) => Engine.keys.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => Engine.keysDown.Contains(key);
     }
 
     public static class Application

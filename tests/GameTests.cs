@@ -31,6 +31,13 @@ public class GameTests
         Assert.Equal("1", gm.moveCountText.text);
         Assert.Equal("4 Turns Left", StepBackText);
         Assert.Equal(new[] { "se_merge", "se_reduce", "se_reduce", "se_reduce" }, AudioSource.played.OrderBy(s => s));
+
+        // A key held for two seconds moves once.
+        Set(".,.,.,1 fire");
+        Engine.Press(KeyCode.LeftArrow, 120);
+        Engine.Run(3);
+        AssertMoved("1 fire");
+        Assert.Equal("2", gm.moveCountText.text);
     }
 
     [Fact]
