@@ -494,7 +494,7 @@ public class GameManager : MonoBehaviour
             t1.SetUpTile(t2.number - t1.number, t2.element);
         }
         t2.number = 0;
-        t1.isMerged = true;
+        t1.isMerged = t1.number > 0;
         // A cancel that empties the cell has no tile left to animate, so the Reduce animation is
         // skipped.
         if (t1.number > 0)

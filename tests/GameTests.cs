@@ -32,12 +32,17 @@ public class GameTests
         Assert.Equal("4 Turns Left", StepBackText);
         Assert.Equal(new[] { "se_merge", "se_reduce", "se_reduce", "se_reduce" }, AudioSource.played.OrderBy(s => s));
 
+        // A tile that slides into a cell that an equal cancel emptied can still merge there.
+        Set("1 fire", "1 water", "1 fire", "1 fire");
+        Do("up");
+        AssertMoved("2 fire");
+
         // A key held for two seconds moves once.
         Set(".,.,.,1 fire");
         Engine.Press(KeyCode.LeftArrow, 120);
         Engine.Run(3);
         AssertMoved("1 fire");
-        Assert.Equal("2", gm.moveCountText.text);
+        Assert.Equal("3", gm.moveCountText.text);
     }
 
     [Fact]
