@@ -426,9 +426,8 @@ public class GameManager : MonoBehaviour
         int z2 = tr2.parent.GetSiblingIndex();
         if (z2 < z1)
         {
-            int temp = z2;
             tr2.parent.SetSiblingIndex(z1);
-            tr1.parent.SetSiblingIndex(temp);
+            tr1.parent.SetSiblingIndex(z2);
         }
         for (int i = 1; i < 4; i++)
         {
@@ -469,9 +468,8 @@ public class GameManager : MonoBehaviour
         int z2 = tr2.parent.GetSiblingIndex();
         if (z2 < z1)
         {
-            int temp = z2;
             tr2.parent.SetSiblingIndex(z1);
-            tr1.parent.SetSiblingIndex(temp);
+            tr1.parent.SetSiblingIndex(z2);
         }
         for (int i = 1; i < 4; i++)
         {

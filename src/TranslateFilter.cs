@@ -44,8 +44,7 @@ public class TranslateFilter : MonoBehaviour
 
         for (var i = 0; i < numOfFilter; i++)
         {
-            var line = Instantiate(prefab, Container.transform);
-            FilterArray[i] = line;
+            FilterArray[i] = Instantiate(prefab, Container.transform);
         }
     }
 
