@@ -230,7 +230,7 @@ public class GameManager : MonoBehaviour
                 }
                 else
                 {
-                    crystalBar.GetChild(i).GetComponent<Image>().color = new Color(1, 1, 1);
+                    crystalBar.GetChild(i).GetComponent<Image>().color = Color.white;
                 }
             }
 
@@ -368,14 +368,14 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// Counts lines that have finished this turn. moveCoroutine resets it to 0 and waits until all
-    /// four lines report; the starting value of 4 means no move is in progress.
+    /// four lines report; the starting value of size means no move is in progress.
     /// </summary>
-    int lineMoveFinished = 4;
+    int lineMoveFinished = size;
     /// <summary>
     /// Set by each tile animation when it finishes, one flag per line, so the four lines can
     /// animate concurrently without waiting on each other.
     /// </summary>
-    bool[] movedCounts = new bool[4];
+    bool[] movedCounts = new bool[size];
 
 
 
@@ -665,7 +665,7 @@ public class GameManager : MonoBehaviour
 
         if (EmptyTiles.Count == 0)
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < size; i++)
             {
                 for (int j = 0; j < 3; j++)
                 {
@@ -732,32 +732,32 @@ public class GameManager : MonoBehaviour
             switch (dir)
             {
                 case MoveDirection.up:
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < size; i++)
                     {
                         StartCoroutine(MoveDownIndex(columns[i], columnsTrans[i], i));
                     }
                     break;
                 case MoveDirection.down:
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < size; i++)
                     {
                         StartCoroutine(MoveUpIndex(columns[i], columnsTrans[i], i));
                     }
                     break;
                 case MoveDirection.left:
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < size; i++)
                     {
                         StartCoroutine(MoveDownIndex(rows[i], rowsTrans[i], i));
                     }
                     break;
                 case MoveDirection.right:
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < size; i++)
                     {
                         StartCoroutine(MoveUpIndex(rows[i], rowsTrans[i], i));
                     }
                     break;
             }
 
-            while (lineMoveFinished != 4)
+            while (lineMoveFinished != size)
             {
                 yield return null;
             }
