@@ -622,18 +622,18 @@ public class GameManager : MonoBehaviour
     {
         if (EmptyTiles.Count > 0)
         {
-            int number = UnityEngine.Random.Range(0, EmptyTiles.Count);
-            int newly = UnityEngine.Random.Range(0, maxNumberRange) + 1;
-            EmptyTiles[number].SetUpTile(newly, (tileElement)nextElement);
-            EmptyTiles[number].triggerAnimation("Appear");
+            int emptyIndex = UnityEngine.Random.Range(0, EmptyTiles.Count);
+            int newNumber = UnityEngine.Random.Range(0, maxNumberRange) + 1;
+            EmptyTiles[emptyIndex].SetUpTile(newNumber, (tileElement)nextElement);
+            EmptyTiles[emptyIndex].triggerAnimation("Appear");
             GameObject particle = Instantiate(Resources.Load<GameObject>("particle_appear"));
             particle.transform.SetParent(transform);
-            particle.GetComponent<RectTransform>().position = EmptyTiles[number].GetComponent<RectTransform>().position;
+            particle.GetComponent<RectTransform>().position = EmptyTiles[emptyIndex].GetComponent<RectTransform>().position;
             // Adding 1 to 3 modulo 4 means the next spawn never repeats the current element.
             nextElement = (nextElement + UnityEngine.Random.Range(1, 4)) % 4;
-            if (EmptyTiles[number].number >= currLevel)
+            if (EmptyTiles[emptyIndex].number >= currLevel)
             {
-                fulfillElement(EmptyTiles[number]);
+                fulfillElement(EmptyTiles[emptyIndex]);
             }
             // The first seven spawns are never special. After that, each spawn has a 1 in 8
             // chance.
@@ -646,11 +646,11 @@ public class GameManager : MonoBehaviour
                 int specialCheck = UnityEngine.Random.Range(0, specialProb);
                 if (specialCheck == 0)
                 {
-                    EmptyTiles[number].isSpecial = true;
+                    EmptyTiles[emptyIndex].isSpecial = true;
                 }
             }
             // Removed here so a second Generate in the same turn cannot pick the same cell.
-            EmptyTiles.RemoveAt(number);
+            EmptyTiles.RemoveAt(emptyIndex);
         }
 
     }
