@@ -54,11 +54,11 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
             // Angle is unsigned, so downward swipes get a negative factor; bins are 30 degrees
             // wide.
-            var identity = (pos1.y < inputStartPosition.y ?  -1 : 1) * (1 / 30f);
+            var signedBinScale = (pos1.y < inputStartPosition.y ?  -1 : 1) * (1 / 30f);
 
             // Example: 75 degrees upward gives floor(2.5) = 2, up; 75 degrees downward gives
             // floor(-2.5) = -3, down.
-            switch (Mathf.FloorToInt(Vector2.Angle(Vector2.right, dis) * identity))
+            switch (Mathf.FloorToInt(Vector2.Angle(Vector2.right, dis) * signedBinScale))
             {
                 case -1: //right ~  30
                 case  0:
